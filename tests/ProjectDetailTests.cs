@@ -265,9 +265,12 @@ public class ProjectDetailTests
     {
         int projectID = NewProject("审核通过").ProjectID;
         Sql("update project set editor = 'editor' || @p0 where projectid = @p0", projectID);
+        string cookie = SignIn(NewUser());
+        Post(Page + projectID, cookie, "FeedBack", "RadioButton3", "txtFeedBackText", "假的", "btnFeedBackProject", "举报");
         int adminID = (int)Sql("insert into administrators (loginname) values ('editor' || @p0) returning id", projectID);
-        Post(Page + projectID, SignIn(NewUser()), "FeedBack", "RadioButton3", "txtFeedBackText", "假的", "btnFeedBackProject", "举报");
+        Post(Page + projectID, cookie, "FeedBack", "RadioButton3", "txtFeedBackText", "假的", "btnFeedBackProject", "举报");
         Assert.Equal(1L, Sql("select count(*) from message where \"to\" = @p0 and projectid = @p1 and title = '违法违规' and content = '违法违规 假的' and msgcategory = '控制信息'", adminID, projectID));
+        Assert.Equal(2L, Sql("select count(*) from message where projectid = @p0", projectID));
     }
 
     [Fact]

@@ -168,6 +168,11 @@ public partial class Project_ProjectDetail : WACommon.Web.BasePage, System.Web.S
                     ProjectID = projectID;
 
                     Project project = projectDAL.GetModel(projectID);
+                    if (project == null)
+                    {
+                        this.Page.ClientScript.RegisterClientScriptBlock(typeof(System.Web.UI.Page), "erroralert", "<script>alert('页面出错，请联系管理员！');</script>");
+                        return;
+                    }
                     if (project.Status == QuasaLia.WAModel.Projects.ProjectStatus.正在审核.ToString() || project.Status == QuasaLia.WAModel.Projects.ProjectStatus.临时保存.ToString() || project.Status == QuasaLia.WAModel.Projects.ProjectStatus.审核未通过.ToString() || project.Status == QuasaLia.WAModel.Projects.ProjectStatus.已经下架.ToString())
                     {
                         if (!CurrentUser.IsAuthenticated || project.UserID != CurrentUser.UserId)
@@ -599,10 +604,14 @@ public partial class Project_ProjectDetail : WACommon.Web.BasePage, System.Web.S
             feedBackMsgModel.Status = MessageStatus.未读.ToString();
             feedBackMsgModel.ProjectId = ProjectID;
             string editor = (projectDAL.GetModel(ProjectID).Editor ?? string.Empty).Replace("'", "''");
-            feedBackMsgModel.To = int.Parse(adminDAL.GetList("LoginName='" + editor + "'").Tables[0].Rows[0]["ID"].ToString());
+            DataTable admins = adminDAL.GetList("LoginName='" + editor + "'").Tables[0];
+            if (admins.Rows.Count > 0)
+            {
+                feedBackMsgModel.To = int.Parse(admins.Rows[0]["ID"].ToString());
+            }
             msgDAL.Add(feedBackMsgModel);
 
-            txtMessageContent.Text = string.Empty;
+            txtFeedBackText.Text = string.Empty;
         }
         else
         {
