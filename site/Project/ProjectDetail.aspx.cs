@@ -333,13 +333,13 @@ public partial class Project_ProjectDetail : WACommon.Web.BasePage, System.Web.S
 
     private void ShowBackList(List<ProjectBack> list)
     {
-        string backSum = list.Count.ToString();
-        string backTimes = list.Count.ToString();
-        lblBackCount.Text = backTimes;
-        lblBackUserCount.Text = backSum;
-        lblBackUserCount2.Text = backSum;
-        lblBackUserCount3.Text = backSum;
-        lblBackUserCount4.Text = backSum;
+        string backUserCount = list.Count.ToString();
+        string backCount = list.Count.ToString();
+        lblBackCount.Text = backCount;
+        lblBackUserCount.Text = backUserCount;
+        lblBackUserCount2.Text = backUserCount;
+        lblBackUserCount3.Text = backUserCount;
+        lblBackUserCount4.Text = backUserCount;
 
         decimal currentSum = 0;
         foreach (ProjectBack back in list)
