@@ -310,8 +310,7 @@ public partial class Project_ProjectDetail : WACommon.Web.BasePage, System.Web.S
 
     private void ShowFAQ()
     {
-        DataTable faqdt = faqDAL.GetList("ProjectID=" + ProjectID).Tables[0];
-        rFAQ.DataSource = faqdt;
+        rFAQ.DataSource = faqDAL.GetList("ProjectID=" + ProjectID).Tables[0];
         rFAQ.DataBind();
     }
 
@@ -400,8 +399,7 @@ public partial class Project_ProjectDetail : WACommon.Web.BasePage, System.Web.S
         sbFlash.Append("       type='application/x-shockwave-flash'     pluginspage='http://www.macromedia.com/go/getflashplayer' />    ");
         sbFlash.Append("     </OBJECT>");
 
-        string full = locDAL.GetLocationByCityID(project.CityCode);
-        lblProjectAddr2.Text = full;
+        lblProjectAddr2.Text = locDAL.GetLocationByCityID(project.CityCode);
         lblVideoCode.Text = sbFlash.ToString();
         lblProjectDescription.Text = project.DetailDesc;
         lblProjectGoal.Text = project.Goal.Value.ToString("n0");
@@ -540,8 +538,7 @@ public partial class Project_ProjectDetail : WACommon.Web.BasePage, System.Web.S
 
     private void BindProjectComments()
     {
-        DataTable dt = commentDAL.GetList(10000, "ProjectID=" + ProjectID, "CreatedTime Desc").Tables[0];
-        rProjectComments.DataSource = dt;
+        rProjectComments.DataSource = commentDAL.GetList(10000, "ProjectID=" + ProjectID, "CreatedTime Desc").Tables[0];
         rProjectComments.DataBind();
         txtComment.Text = string.Empty;
 
