@@ -573,23 +573,23 @@ public partial class Project_ProjectDetail : WACommon.Web.BasePage, System.Web.S
         if (CurrentUser.IsAuthenticated)
         {
             Message feedBackMsgModel = new Message();
-            if (RadioButton1.Checked == true)
+            if (RadioButton1.Checked)
             {
                 feedBackMsgModel.Title = RadioButton1.Text;
             }
-            else if (RadioButton2.Checked == true)
+            else if (RadioButton2.Checked)
             {
                 feedBackMsgModel.Title = RadioButton2.Text;
             }
-            else if (RadioButton3.Checked == true)
+            else if (RadioButton3.Checked)
             {
                 feedBackMsgModel.Title = RadioButton3.Text;
             }
-            else if (RadioButton4.Checked == true)
+            else if (RadioButton4.Checked)
             {
                 feedBackMsgModel.Title = RadioButton4.Text;
             }
-            else if (RadioButton5.Checked == true)
+            else if (RadioButton5.Checked)
             {
                 feedBackMsgModel.Title = RadioButton5.Text;
             }
