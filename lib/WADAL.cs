@@ -145,9 +145,9 @@ namespace QuasaLia.WADAL.Projects
             return DbHelper.GetList("projectcomments", strWhere);
         }
 
-        public DataSet GetList(int Top, string strWhere, string filedOrder)
+        public DataSet GetList(int Top, string strWhere, string fieldOrder)
         {
-            return DbHelper.Query("select * from projectcomments where " + strWhere + " order by " + filedOrder + " limit " + Top);
+            return DbHelper.Query("select * from projectcomments where " + strWhere + " order by " + fieldOrder + " limit " + Top);
         }
 
         public int Add(WAModel.Projects.ProjectComments model)
